@@ -97,10 +97,10 @@ namespace Code.Tests
             Host.Run(3.6f);
             var camera = PlayerCar.transform.Find("Camera");
             Hold("SwitchCamera", 1f);
-            Host.Run(0.3f);
+            Host.Run(0.2f);
             Assert.That(camera.GetComponent<Camera>().fieldOfView, Is.EqualTo(75));
             Assert.That(camera.localPosition, Is.EqualTo(PlayerCar.transform.Find("DriverCameraPoint").localPosition));
-            Host.Run(0.3f);
+            Host.Run(0.4f);
             Assert.That(camera.GetComponent<Camera>().fieldOfView, Is.EqualTo(60));
             Assert.That(camera.localPosition, Is.EqualTo(new Vector3(0, 5, -8)));
         }
