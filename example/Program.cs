@@ -29,7 +29,7 @@ namespace Code.Example
                 {
                     Play(words[0], rest);
                 }
-                catch (FormatException)
+                catch (Exception e) when (e is FormatException or IndexOutOfRangeException)
                 {
                     Console.WriteLine(Help);
                 }
