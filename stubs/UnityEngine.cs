@@ -49,6 +49,7 @@ namespace UnityEngine
         public static Vector3 operator -(Vector3 a, Vector3 b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
         public static Vector3 operator -(Vector3 a) => new(-a.x, -a.y, -a.z);
         public static Vector3 operator *(Vector3 a, float d) => new(a.x * d, a.y * d, a.z * d);
+        public static Vector3 Scale(Vector3 a, Vector3 b) => new(a.x * b.x, a.y * b.y, a.z * b.z);
         internal N.Vector3 Numerics => new(x, y, z);
         internal static Vector3 From(N.Vector3 v) => new(v.X, v.Y, v.Z);
         public override string ToString() => $"({x:F1}, {y:F1}, {z:F1})";

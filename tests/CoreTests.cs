@@ -71,7 +71,7 @@ namespace Code.Tests
             }
             PlayerPrefs.HostFile = PlayerPrefs.HostFile;
             Assert.That(RecordsService.Load().Select(r => r.name), Is.EqualTo(new[] { "E", "B", "D", "A", "F" }));
-            Assert.That(new Record("Ann", 125340).formattedTime, Is.EqualTo("02:05:340"));
+            Assert.That(new Record("Ann", 125045).formattedTime, Is.EqualTo("02:05:045"));
         }
 
         [TestCase("[{\"name\":")]

@@ -106,16 +106,17 @@ namespace Code.Tests
         }
 
         [Test]
-        public void AiAtTheEndOfItsRouteLosesOnceAndRestartSavesABlankNameAsPlayer()
+        public void AiLosesOnlyAtTheEndOfItsRouteAndRestartingALossSavesNoRecord()
         {
             Host.Run(15);
+            Assert.That(OpenPanel, Is.Null, "the AI is past its last but one waypoint");
+            Host.Run(3);
             Assert.That(OpenPanel, Is.SameAs(YouLoseWrapper));
             var stopped = AiCar.transform.position;
             Host.Run(1);
             Assert.That(AiCar.transform.position, Is.EqualTo(stopped));
             Click("RestartButton");
-            Assert.That(RecordsService.Load().Select(r => r.name), Is.EqualTo(new[] { "Player" }));
-            Assert.That(OpenPanel, Is.Null);
+            Assert.That((RecordsService.Load().Count, OpenPanel), Is.EqualTo((0, (GameObject)null)));
         }
 
         [Test]
@@ -138,6 +139,9 @@ namespace Code.Tests
             AiCar.transform.position = Track[^1];
             Host.Run(Time.fixedDeltaTime);
             Assert.That(OpenPanel, Is.SameAs(YouLoseWrapper));
+            PlayerCar.transform.position = Track[^1];
+            Host.Run(Time.fixedDeltaTime);
+            Assert.That(ResultsWrapper.activeSelf, Is.False, "a lost race is not won after");
         }
 
         [Test]
@@ -155,7 +159,7 @@ namespace Code.Tests
 
         [TestCase(true)]
         [TestCase(false)]
-        public void ToMenuLoadsTheMainMenu(bool won)
+        public void ToMenuLoadsTheMainMenuAndSavesOnlyAWinABlankNameAsPlayer(bool won)
         {
             if (won)
             {
@@ -163,10 +167,11 @@ namespace Code.Tests
             }
             else
             {
-                Host.Run(15);
+                Host.Run(18);
             }
             Click("ToMenuButton");
-            Assert.That((SceneManager.GetActiveScene().name, RecordsService.Load().Count), Is.EqualTo(("MainMenu", 0)));
+            Assert.That(SceneManager.GetActiveScene().name, Is.EqualTo("MainMenu"));
+            Assert.That(RecordsService.Load().Select(r => r.name), Is.EqualTo(won ? new[] { "Player" } : new string[0]));
         }
     }
 }

@@ -25,9 +25,9 @@ namespace Code.Gameplay
 
             if (_isStopped)
                 return;
-            // Once the last waypoint becomes the target, the loss is reported a single time, and
-            // the early return above stops all later frames.
-            if (_currentWaypointIndex >= _waypoints.Length - 1)
+            // Once the car is within stoppingDistance of the last waypoint, the loss is reported a
+            // single time, and the early return above stops all later frames.
+            if (_currentWaypointIndex >= _waypoints.Length - 1 && (_waypoints[_currentWaypointIndex] - transform.position).magnitude < stoppingDistance)
             {
                 var raceManager = FindFirstObjectByType<RaceManager>();
                 raceManager?.OnLoose();

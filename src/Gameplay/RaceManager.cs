@@ -94,7 +94,7 @@ namespace Code.Gameplay
             var data = FindFirstObjectByType<GameplayController>().currentTrack;
             // The AI starts within 2 units of the first waypoint, so its start varies slightly
             // each race.
-            aiCar.transform.position = data.Waypoints[0] + Random.insideUnitSphere * 2;
+            aiCar.transform.position = data.Waypoints[0] + Vector3.Scale(Random.insideUnitSphere * 2, new Vector3(1, 0, 1));
             aiCar.GetComponent<AICarController>().SetRoute(data.Waypoints.ToArray());
         }
 
@@ -106,10 +106,12 @@ namespace Code.Gameplay
             int seconds = (totalMs % 60000) / 1000;
             int millis = totalMs % 1000;
 
-            timerText.text = $"{minutes:D2}:{seconds:D2}:{millis:D2}";
+            timerText.text = $"{minutes:D2}:{seconds:D2}:{millis:D3}";
         }
         public void OnFinish()
         {
+            if (!_isRaceActive)
+                return;
             // Clearing this flag stops Update, so _elapsedTime stays frozen at the finish time
             // that SaveResult stores.
             _isRaceActive = false;
@@ -131,6 +133,8 @@ namespace Code.Gameplay
         
         public void OnLoose()
         {
+            if (!_isRaceActive)
+                return;
             _isRaceActive = false;
             countdownText.gameObject.SetActive(false);
             youLoseWrapper.SetActive(true);
@@ -164,12 +168,12 @@ namespace Code.Gameplay
         }
         private void RestartRaceLose()
         {
-            SaveResult();
             SceneManager.LoadScene(SceneManager.GetActiveScene().buildIndex);
         }
 
         private void LoadMainMenu()
         {
+            SaveResult();
             SceneManager.LoadScene("MainMenu");
         }
         private void LoadMainMenuLose()

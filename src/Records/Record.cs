@@ -28,7 +28,7 @@ namespace Code.Records
             long minutes = ms / 60000;
             long seconds = ms % 60000 / 1000;
             long millis = ms % 1000;
-            return string.Format("{0:D2}:{1:D2}:{2:D2}", minutes, seconds, millis);
+            return string.Format("{0:D2}:{1:D2}:{2:D3}", minutes, seconds, millis);
         }
     }
     
