@@ -57,7 +57,7 @@ namespace Code.Tests
             Assert.That(InputActions.actionMaps[1].enabled && !CountdownText.gameObject.activeSelf, Is.True);
             Assert.That((placed - Track[0]).magnitude, Is.LessThan(3.5f));
             Host.Run(1);
-            Assert.That(TimerText.text, Does.Match(@"^00:01:\d{2,3}$"));
+            Assert.That(TimerText.text, Does.Match(@"^00:01:\d{3}$"));
             Assert.That((AiCar.transform.position - Track[1]).magnitude, Is.LessThan((placed - Track[1]).magnitude - 10));
         }
 
