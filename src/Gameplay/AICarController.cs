@@ -30,7 +30,7 @@ namespace Code.Gameplay
             if (_currentWaypointIndex >= _waypoints.Length - 1 && (_waypoints[_currentWaypointIndex] - transform.position).magnitude < stoppingDistance)
             {
                 var raceManager = FindFirstObjectByType<RaceManager>();
-                raceManager?.OnLoose();
+                raceManager?.OnLose();
                 _isStopped = true;
             }
             Vector3 targetPoint = _waypoints[_currentWaypointIndex];

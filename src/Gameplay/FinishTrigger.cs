@@ -16,7 +16,7 @@ namespace Code.Gameplay
             else if (other.CompareTag("AI"))
             {
                 RaceManager raceManager = FindFirstObjectByType<RaceManager>();
-                raceManager?.OnLoose();
+                raceManager?.OnLose();
             }
         }
     }

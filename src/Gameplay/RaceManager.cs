@@ -131,7 +131,7 @@ namespace Code.Gameplay
             _toMenuButton.onClick.AddListener(LoadMainMenu);
         }
         
-        public void OnLoose()
+        public void OnLose()
         {
             if (!_isRaceActive)
                 return;
