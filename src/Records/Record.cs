@@ -61,10 +61,10 @@ namespace Code.Records
         public static void AddRecord(string name, long totalMs)
         {
             var records = Load();
-            records.Add((new Record(name, totalMs)));
+            records.Add(new Record(name, totalMs));
             // Shortest times come first and only five are kept. OrderBy is stable, so on a tie the
             // older entry stays ahead of the new one.
-            Save(records.OrderBy(r => r.totalMilliseconds).ToList().Take(5).ToList());
+            Save(records.OrderBy(r => r.totalMilliseconds).Take(5).ToList());
         }
     }
 
